@@ -306,7 +306,8 @@ namespace Obravel.Storage
 
         private Dictionary<StorageKey, BaseStorageItem> GetAllRows(HashSet<StorageKey> keys)
         {
-            return Storage.GetAll(keys, ValueType);
+            // GetAll removes every key it loads from the set it is given, so it gets a copy.
+            return Storage.GetAll(new HashSet<StorageKey>(keys), ValueType);
         }
 
         private static Dictionary<T, TR> GetAllInnerRows(IEnumerable<StorageKey<T>> keys)
