@@ -85,6 +85,11 @@ namespace Obravel.Storage.Tests
     {
         [Data(Desc = "Name", Index = 0)]
         protected Dictionary<string, string> Names { get; set; }
+
+        public string Name
+        {
+            get { return Get<string>(0); }
+        }
     }
 
     /// <summary>

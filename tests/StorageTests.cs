@@ -25,11 +25,14 @@ namespace Obravel.Storage.Tests
         }
     }
 
-    public class StorageTests
+    /// <summary>
+    /// Starts Storage afresh for each test, on the example's in-memory classes.
+    /// </summary>
+    public abstract class StorageTestBase
     {
-        private readonly MemoryPersistence _persistence = new MemoryPersistence();
+        protected readonly MemoryPersistence _persistence = new MemoryPersistence();
 
-        public StorageTests()
+        protected StorageTestBase()
         {
             Storage.Init(new MemoryInstanceCache(), _persistence, new ConsoleLog(LogLevel.Error));
             Storage.Version = 0;
@@ -39,17 +42,20 @@ namespace Obravel.Storage.Tests
         /// <summary>
         /// Stores a record made from the fields' texts under key and version.
         /// </summary>
-        internal static void Put(MemoryPersistence persistence, BaseStorageItem record, StorageKey key, int version, params string[] fields)
+        protected void Put(BaseStorageItem record, StorageKey key, int version, params string[] fields)
         {
             record.Init(key, fields);
-            persistence.Put(key, version, record.GetBytes());
+            _persistence.Put(key, version, record.GetBytes());
         }
+    }
 
+    public class StorageTests : StorageTestBase
+    {
         [Fact]
         public void GetDecodesCachesAndTakesTheVersion()
         {
-            Put(_persistence, new SmallRecord(), new StorageKey(1), 1, "3", "old");
-            Put(_persistence, new SmallRecord(), new StorageKey(1), 2, "4", "new");
+            Put(new SmallRecord(), new StorageKey(1), 1, "3", "old");
+            Put(new SmallRecord(), new StorageKey(1), 2, "4", "new");
 
             var record = Storage.Get<SmallRecord>(new StorageKey(1));
             Assert.Equal(2, Storage.Version);
@@ -85,8 +91,8 @@ namespace Obravel.Storage.Tests
         {
             Storage.Version = 1;
             var keys = new byte[] { 1, 2, 3 }.Select(x => new GridStorageKey<byte>(1, k => (byte)k, 9, x)).ToArray();
-            Put(_persistence, new SmallRecord(), keys[0], 1, "10", "cached");
-            Put(_persistence, new SmallRecord(), keys[1], 1, "20", "stored");
+            Put(new SmallRecord(), keys[0], 1, "10", "cached");
+            Put(new SmallRecord(), keys[1], 1, "20", "stored");
             var cached = Storage.Get<SmallRecord>(keys[0]);
 
             var records = Storage.Get<SmallRecord>(new HashSet<StorageKey>(keys)).ToDictionary(x => x.SK);
@@ -104,8 +110,8 @@ namespace Obravel.Storage.Tests
         public void GetDefaultRemoveAndClear()
         {
             Storage.Version = 1;
-            Put(_persistence, new SmallRecord(), new StorageKey(1), 1, "5", "one");
-            Put(_persistence, new SmallRecord(), new StorageKey(2), 1, "6", "two");
+            Put(new SmallRecord(), new StorageKey(1), 1, "5", "one");
+            Put(new SmallRecord(), new StorageKey(2), 1, "6", "two");
 
             var fallback = (SmallRecord)Storage.GetDefault(new StorageKey(3), typeof(SmallRecord));
             Assert.Equal(1, fallback.Version);
