@@ -88,6 +88,8 @@ namespace Obravel.Storage
                 }
             }
             Bytes = bytes;
+            // Data is decoded again from the new bytes when it is next read.
+            Data = null;
             return true;
         }
 
@@ -158,8 +160,7 @@ namespace Obravel.Storage
             // object.
             if (!BaseDataTypes[index].Validate(o))
             {
-                // Logs o.GetType(), so a null value that fails validation throws here.
-                StorageLog.Logger.e("Incorrect storage type for key {0}, at index {1}, requested type {2}, desired type {3}.", 0, index, o.GetType().Name, BaseDataTypes[index].GetType().Name);
+                StorageLog.Logger.e("Incorrect storage type for key {0}, at index {1}, requested type {2}, desired type {3}.", 0, index, o?.GetType().Name, BaseDataTypes[index].GetType().Name);
                 return null;
             }
             return o;
@@ -213,13 +214,13 @@ namespace Obravel.Storage
         {
             if (BaseDataTypes.Count <= index)
             {
-                StorageLog.Logger.e("Requested out of bounds storage index for key {0}, at index {1}, requested type {2}.", 0, index, value.GetType().Name);
+                StorageLog.Logger.e("Requested out of bounds storage index for key {0}, at index {1}, requested type {2}.", 0, index, value?.GetType().Name);
                 return;
             }
 
             if (!BaseDataTypes[index].Validate(value))
             {
-                StorageLog.Logger.e("Incorrect storage type for key {0}, at index {1}, requested type {2}, desired type {3}.", 0, index, value.GetType().Name, BaseDataTypes[index].GetType().Name);
+                StorageLog.Logger.e("Incorrect storage type for key {0}, at index {1}, requested type {2}, desired type {3}.", 0, index, value?.GetType().Name, BaseDataTypes[index].GetType().Name);
                 return;
             }
 

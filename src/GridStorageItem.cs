@@ -151,15 +151,17 @@ namespace Obravel.Storage
                     {
                         // Lazy sequence, so Keys is read inside this lock.
                         var keys = InnerSKeysEnumerable();
+                        // _innerSKeys is set last: once it is set, other threads skip the lock.
                         if (keys != null)
                         {
-                            _innerSKeys = new HashSet<StorageKey<T>>(keys);
-                            _baseInnerKeys = new HashSet<StorageKey>(_innerSKeys.Select(x => (StorageKey)x));
+                            var innerSKeys = new HashSet<StorageKey<T>>(keys);
+                            _baseInnerKeys = new HashSet<StorageKey>(innerSKeys.Select(x => (StorageKey)x));
+                            _innerSKeys = innerSKeys;
                         }
                         else
                         {
-                            _innerSKeys = new HashSet<StorageKey<T>>();
                             _baseInnerKeys = new HashSet<StorageKey>();
+                            _innerSKeys = new HashSet<StorageKey<T>>();
                         }
                     }
                 }
@@ -208,16 +210,17 @@ namespace Obravel.Storage
                         // Loads every row at once; the two dictionaries hold the same rows keyed
                         // two ways.
                         var baseGridItems = GetAllRows(BaseInnerKeys);
+                        // _values is set last: once it is set, other threads skip the lock.
                         if (baseGridItems.Any())
                         {
                             // Duplicate inner keys would make ToDictionary throw.
-                            _values = baseGridItems.ToDictionary(x => ((StorageKey<T>)x.Key).GetInnerKey, x => (TR) x.Value);
                             _baseValues = baseGridItems.ToDictionary(x => x.Key, x => (GridRowStorageItem) x.Value);
+                            _values = baseGridItems.ToDictionary(x => ((StorageKey<T>)x.Key).GetInnerKey, x => (TR) x.Value);
                         }
                         else
                         {
-                            _values = new Dictionary<T, TR>();
                             _baseValues = new Dictionary<StorageKey, GridRowStorageItem>();
+                            _values = new Dictionary<T, TR>();
                         }
                     }
                 }

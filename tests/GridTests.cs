@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Obravel.Storage.Tests
@@ -35,6 +37,17 @@ namespace Obravel.Storage.Tests
         public override byte GridKey
         {
             get { return 11; }
+        }
+    }
+
+    /// <summary>
+    /// Rows 1..count, with a count wide enough to take a while to load.
+    /// </summary>
+    public class WidePriceGrid : UShortStaticGSI<PriceRow>
+    {
+        public override byte GridKey
+        {
+            get { return 14; }
         }
     }
 
@@ -138,6 +151,30 @@ namespace Obravel.Storage.Tests
             var grid = Storage.GetGrid<PriceGrid>();
             Assert.Equal(2, grid.Values.Count);
             Assert.Equal(2, grid.BaseInnerKeys.Count);
+        }
+
+        [Fact]
+        public void GridGivesBothKeySetsAndBothRowSetsWhileAnotherThreadBuildsThem()
+        {
+            var stored = new WidePriceGrid();
+            Put(stored, new StorageKey(stored.GridKey), 1, "20000");
+            var grid = Storage.GetGrid<WidePriceGrid>();
+
+            // Reads the other set as soon as the building thread sets the field that its lock check reads.
+            var flags = BindingFlags.Instance | BindingFlags.NonPublic;
+            var innerKeys = typeof(GridStorageItem<ushort, PriceRow>).GetField("_innerSKeys", flags);
+            Task building = Task.Run(() => grid.InnerSKeys);
+            while (innerKeys.GetValue(grid) == null && !building.IsCompleted)
+            {
+            }
+            Assert.Equal(20000, grid.BaseInnerKeys.Count);
+
+            var values = typeof(GridStorageItem<ushort, PriceRow>).GetField("_values", flags);
+            building = Task.Run(() => grid.InitValues());
+            while (values.GetValue(grid) == null && !building.IsCompleted)
+            {
+            }
+            Assert.Equal(20000, grid.BaseValues.Count);
         }
 
         [Fact]
