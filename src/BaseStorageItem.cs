@@ -11,10 +11,10 @@ namespace Obravel.Storage
     /// </summary>
     public abstract class BaseStorageItem : DataTypesToBytesBinder
     {
-        private string[] _description;
+        private string[] _descriptions;
         public string[] Descriptions
         {
-            get { return _description ?? (_description = DescriptionStorageTypeCache.Instance.Get(GetType())); }
+            get { return _descriptions ?? (_descriptions = DescriptionStorageTypeCache.Instance.Get(GetType())); }
         }
 
         public int Version { get; private set; }
@@ -32,9 +32,9 @@ namespace Obravel.Storage
             return result;
         }
 
-        public bool Init(StorageKey storageKey, object[] bytes, int version)
+        public bool Init(StorageKey storageKey, object[] datas, int version)
         {
-            var result = Init(storageKey, bytes);
+            var result = Init(storageKey, datas);
             Version = version;
             return result;
         }

@@ -179,10 +179,10 @@ namespace Obravel.Storage
             // and the field index, not inline.
             if (dataType is LocalizedDictionaryDataType)
             {
-                var se = Storage.Get<LocalizedSI>(LocalizedSK.Create(SK, langCode, index), version);
-                if (se != null)
+                var localizedItem = Storage.Get<LocalizedSI>(LocalizedSK.Create(SK, langCode, index), version);
+                if (localizedItem != null)
                 {
-                    return se.Text;
+                    return localizedItem.Text;
                 }
             }
 

@@ -23,14 +23,14 @@ namespace Obravel.Storage
         public static LocalizedSK Create(StorageKey storageKey, string languageCode, byte propertyIndex)
         {
             var bytes = Encoding.UTF8.GetBytes(languageCode);
-            var bytes1 = new byte[bytes.Length + 1];
+            var keyBytes = new byte[bytes.Length + 1];
 
             for (int i = 0; i < bytes.Length; i++)
-                bytes1[i] = bytes[i];
+                keyBytes[i] = bytes[i];
 
-            bytes1[bytes.Length] = propertyIndex;
+            keyBytes[bytes.Length] = propertyIndex;
 
-            return new LocalizedSK(storageKey, bytes1);
+            return new LocalizedSK(storageKey, keyBytes);
         }
     }
 }

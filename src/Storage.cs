@@ -231,7 +231,7 @@ namespace Obravel.Storage
             var keyVersions = Persistence.GetVersions(keys, Version);
             // res is keyed by inner key, so the handled StorageKeys are tracked separately in
             // order to trim keys.
-            IList<StorageKey> epct = new List<StorageKey>();
+            IList<StorageKey> handledKeys = new List<StorageKey>();
 
             foreach (StorageKey key in keys)
             {
@@ -241,12 +241,12 @@ namespace Obravel.Storage
                 {
                     res.Add(((StorageKey<TKey>)key).GetInnerKey, (T)obj);
                     keyVersions.Remove(key);
-                    epct.Add(key);
+                    handledKeys.Add(key);
                 }
             }
 
-            keys.ExceptWith(epct);
-            epct.Clear();
+            keys.ExceptWith(handledKeys);
+            handledKeys.Clear();
 
             if (keys.Count > 0)
             {
@@ -263,7 +263,7 @@ namespace Obravel.Storage
                         if (item.Init(key, val, version))
                         {
                             res.Add(((StorageKey<TKey>)key).GetInnerKey, InstanceCache.Add(key, version, item));
-                            epct.Add(key);
+                            handledKeys.Add(key);
                         }
                         else
                         {
@@ -273,7 +273,7 @@ namespace Obravel.Storage
                         }
                     }
                 }
-                keys.ExceptWith(epct);
+                keys.ExceptWith(handledKeys);
 
                 foreach (StorageKey key in keys)
                 {

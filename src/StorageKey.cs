@@ -26,11 +26,11 @@ namespace Obravel.Storage
             private set { _key = value; }
         }
 
-        private byte[] _b;
+        private byte[] _bytes;
         private byte[] Bytes
         {
-            get { return _b ?? (_b = KeyToBytes(Key)); }
-            set { _b = value; }
+            get { return _bytes ?? (_bytes = KeyToBytes(Key)); }
+            set { _bytes = value; }
         }
 
         public StorageKey(long key)
@@ -55,12 +55,12 @@ namespace Obravel.Storage
         /// </summary>
         public StorageKey(StorageKey key, params byte[] bytes)
         {
-            int l = key.Bytes.Length;
-            Bytes = new byte[l + bytes.Length];
-            for (int i = 0; i < l; i++)
+            int length = key.Bytes.Length;
+            Bytes = new byte[length + bytes.Length];
+            for (int i = 0; i < length; i++)
                 Bytes[i] = key.Bytes[i];
             for (int i = 0; i < bytes.Length; i++)
-                Bytes[l + i] = bytes[i];
+                Bytes[length + i] = bytes[i];
         }
 
         /// <summary>
@@ -72,17 +72,17 @@ namespace Obravel.Storage
             if (bytes.Length > 8)
                 throw new Exception("Length more 8 it is " + bytes.Length);
 
-            byte[] bb;
+            byte[] paddedBytes;
             if (bytes.Length < 8)
             {
-                bb = new byte[8];
+                paddedBytes = new byte[8];
                 for (int i = 0; i < 8; i++)
-                    bb[i] = i < bytes.Length ? bytes[i] : (byte)0;
+                    paddedBytes[i] = i < bytes.Length ? bytes[i] : (byte)0;
             }
             else
-                bb = bytes;
+                paddedBytes = bytes;
 
-            return BitConverter.ToInt64(bb, 0);
+            return BitConverter.ToInt64(paddedBytes, 0);
         }
 
         /// <summary>
@@ -93,12 +93,12 @@ namespace Obravel.Storage
         {
             var b = BitConverter.GetBytes(key);
             var res = new List<byte>();
-            bool w = false;
+            bool nonZeroSeen = false;
             for (int i = b.Length-1; i >= 0; i--)
             {
-                if (w || b[i] != 0)
+                if (nonZeroSeen || b[i] != 0)
                 {
-                    w = true;
+                    nonZeroSeen = true;
                     res.Add(b[i]);
                 }
             }

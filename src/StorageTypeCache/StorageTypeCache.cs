@@ -20,26 +20,26 @@ namespace Obravel.Storage.StorageTypeCache
             if (_cache.ContainsKey(type))
                 return _cache[type];
 
-            T[] ar = Create(type);
-            _cache[type] = ar;
-            return ar;
+            T[] elements = Create(type);
+            _cache[type] = elements;
+            return elements;
         }
 
         private T[] Create(Type type)
         {
-            var ar = type.GetCachedProperties<DataAttribute>();
+            var properties = type.GetCachedProperties<DataAttribute>();
             int? max = null;
-            foreach (var attr in ar)
+            foreach (var property in properties)
             {
-                var p = (DataAttribute)attr.Attribute;
-                if (!max.HasValue || max.Value < p.Index)
-                    max = (int)p.Index;
+                var attribute = (DataAttribute)property.Attribute;
+                if (!max.HasValue || max.Value < attribute.Index)
+                    max = (int)attribute.Index;
             }
 
             // A type with no DataAttribute properties gets an empty array.
             if (!max.HasValue)
                 return new T[0];
-            return GetElements(ar, max.Value + 1);
+            return GetElements(properties, max.Value + 1);
         }
 
         protected abstract T[] GetElements(IList<CachedProperty<DataAttribute>> cachedProperties, int size);
@@ -53,12 +53,12 @@ namespace Obravel.Storage.StorageTypeCache
             var res= new BaseDataType[size];
             foreach (var cachedProperty in cachedProperties)
             {
-                var p = (DataAttribute)cachedProperty.Attribute;
-                BaseDataType bdt = BaseLibrary.GetValue(cachedProperty.PropertyInfo.PropertyType);
-                Type t = bdt.GetSourceType;
+                var attribute = (DataAttribute)cachedProperty.Attribute;
+                BaseDataType dataType = BaseLibrary.GetValue(cachedProperty.PropertyInfo.PropertyType);
+                Type t = dataType.GetSourceType;
                 // Nullable source types leave their slot null.
                 if (!t.IsGenericType || !(t.GetGenericTypeDefinition() == typeof(Nullable<>)))
-                    res[p.Index] = bdt;
+                    res[attribute.Index] = dataType;
             }
             return res;
         }
@@ -72,9 +72,9 @@ namespace Obravel.Storage.StorageTypeCache
             var res = new string[size];
             foreach (var cachedProperty in cachedProperties)
             {
-                var p = (DataAttribute)cachedProperty.Attribute;
+                var attribute = (DataAttribute)cachedProperty.Attribute;
                 // An empty Desc falls back to the property name.
-                res[p.Index] = string.IsNullOrEmpty(p.Desc) ? cachedProperty.PropertyInfo.Name : p.Desc;
+                res[attribute.Index] = string.IsNullOrEmpty(attribute.Desc) ? cachedProperty.PropertyInfo.Name : attribute.Desc;
             }
             return res;
         }
