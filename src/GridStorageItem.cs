@@ -155,7 +155,7 @@ namespace Obravel.Storage
                         if (keys != null)
                         {
                             var innerSKeys = new HashSet<StorageKey<T>>(keys);
-                            _baseInnerKeys = new HashSet<StorageKey>(innerSKeys.Select(x => (StorageKey)x));
+                            _baseInnerKeys = new HashSet<StorageKey>(innerSKeys);
                             _innerSKeys = innerSKeys;
                         }
                         else
@@ -289,12 +289,12 @@ namespace Obravel.Storage
         public override GridRowStorageItem Get(long key)
         {
             // The long key is narrowed by Parse and may wrap for wide values.
-            return (GridRowStorageItem)Get(Parse(key));
+            return Get(Parse(key));
         }
 
         protected override GridRowStorageItem Get(StorageKey key)
         {
-            return (GridRowStorageItem)GetRow(key);
+            return GetRow(key);
         }
 
         public TR Get(string key)
@@ -315,17 +315,17 @@ namespace Obravel.Storage
 
         private static Dictionary<T, TR> GetAllInnerRows(IEnumerable<StorageKey<T>> keys)
         {
-            return Storage.GetAllInner<T, TR>(new HashSet<StorageKey>(keys.Select(x => (StorageKey)x)));
+            return Storage.GetAllInner<T, TR>(new HashSet<StorageKey>(keys));
         }
 
         public IEnumerable<TR> Get(IEnumerable<T> keys)
         {
-            return Storage.Get<TR>(new HashSet<StorageKey>(keys.Select(x => (StorageKey)GetInnerStorageKey(x))));
+            return Storage.Get<TR>(new HashSet<StorageKey>(keys.Select(x => GetInnerStorageKey(x))));
         }
 
         public IEnumerable<TR> Get(IEnumerable<string> keys)
         {
-            return Storage.Get<TR>(new HashSet<StorageKey>(keys.Select(x => (StorageKey)GetStorageKey(x))));
+            return Storage.Get<TR>(new HashSet<StorageKey>(keys.Select(x => GetStorageKey(x))));
         }
 
         public GridStorageKey<T> GetInnerStorageKey(T innerKey)

@@ -5,7 +5,7 @@ namespace Obravel.Storage
     /// </summary>
     public class LocalizedSI : BaseStorageItem
     {
-        [Data(Desc = "Text", Index = (byte)0)]
+        [Data(Desc = "Text", Index = 0)]
         public string Text
         {
             get { return Get<string>(0); }

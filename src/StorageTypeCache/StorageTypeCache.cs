@@ -33,7 +33,7 @@ namespace Obravel.Storage.StorageTypeCache
             {
                 var attribute = (DataAttribute)property.Attribute;
                 if (!max.HasValue || max.Value < attribute.Index)
-                    max = (int)attribute.Index;
+                    max = attribute.Index;
             }
 
             // A type with no DataAttribute properties gets an empty array.
