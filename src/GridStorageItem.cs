@@ -364,11 +364,11 @@ namespace Obravel.Storage
         /// </summary>
         public override void PreLoad()
         {
-            var init1 = this.Data;
+            _ = Data;
             InitValues();
-            foreach (var key in Values)
+            foreach (var pair in Values)
             {
-                var init2 = key.Value.Data;
+                _ = pair.Value.Data;
             }
         }
 
